@@ -62,7 +62,7 @@ namespace MaidMech
         public HediffCompProperties_DynamicBandwidthScaling Props => (HediffCompProperties_DynamicBandwidthScaling)props;
         public HediffStage DynamicStage { get; private set; }
 
-        override public void CompPostTick(ref float severityAdjustment)
+        public override void CompPostTick(ref float severityAdjustment)
         {
             base.CompPostTick(ref severityAdjustment);
             ticksUntilUpdate--;
